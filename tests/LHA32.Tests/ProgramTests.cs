@@ -26,5 +26,27 @@ namespace LHA32.Tests
         {
             Assert.Equal(5, Run(NewDir(), "a", "-", "x.lzh"));
         }
+
+        [Fact]
+        public void PackedFilesExtractWithTheirBytes()
+        {
+            string dir = NewDir();
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "first file\n");
+            File.WriteAllBytes(Path.Combine(dir, "b c.txt"), new byte[] { 0, 1, 2, 255, 10 });
+            Assert.Equal(0, Run(dir, "a", "-", "t.lzh", "a.txt", "b c.txt"));
+            Assert.Equal(0, Run(dir, "e", "-", "t.lzh", "out"));
+            foreach (string name in new[] { "a.txt", "b c.txt" })
+                Assert.Equal(File.ReadAllBytes(Path.Combine(dir, name)), File.ReadAllBytes(Path.Combine(dir, "out", name)));
+        }
+
+        [Fact]
+        public void CheckedFailuresExit5()
+        {
+            string dir = NewDir();
+            File.WriteAllText(Path.Combine(dir, "text.lzh"), "no LHA archive");
+            Assert.Equal(5, Run(dir, "e", "-", "missing.lzh", "out"));
+            Assert.Equal(5, Run(dir, "e", "-", "text.lzh", "out"));
+            Assert.Equal(5, Run(dir, "a", "-", "t.lzh", "missing.txt"));
+        }
     }
 }
