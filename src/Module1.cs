@@ -165,11 +165,15 @@ namespace LHA32
                             Main = LhaExtractArchive(sw, arc, dest);
                             break;
                         }
+
+                    default:
+                        {
+                            throw new ApplicationException(cmd);
+                        }
                 }
 
-                // This overwrites whatever the pack or extract call returned, so a run that
-                // reaches here always reports 0, including an unrecognised command, which matches
-                // no case.
+                // Both calls throw on any failure and an unrecognised command throws above, so a
+                // run that reaches here has succeeded.
                 Main = 0;
             }
             catch (Exception ex)

@@ -47,6 +47,7 @@ namespace LHA32.Tests
             Assert.Equal(5, Run(dir, "e", "-", "missing.lzh", "out"));
             Assert.Equal(5, Run(dir, "e", "-", "text.lzh", "out"));
             Assert.Equal(5, Run(dir, "a", "-", "t.lzh", "missing.txt"));
+            Assert.Equal(5, Run(dir, "l", "-", "text.lzh", "out"));
         }
     }
 }
