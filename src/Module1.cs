@@ -74,8 +74,7 @@ namespace LHA32
             ushort V;
             string cl;
 
-            var loopTo = (uint)(packFile.Length - 1);
-            for (int i = 0, loopTo1 = (int)(loopTo); i <= loopTo1; i += 1)
+            for (int i = 0; i < packFile.Length; i++)
             {
                 // Wildcard patterns skip the existence check, because they name no single file.
                 if (packFile[i].IndexOf("*") < 0 && !System.IO.File.Exists(packFile[i]))
@@ -104,8 +103,7 @@ namespace LHA32
             if (archiveFile.IndexOf(' ') > 0)
                 archiveFile = "\"" + archiveFile + "\"";
             cl = "";
-            var loopTo2 = (uint)(packFile.Length - 1);
-            for (int i = 0, loopTo3 = (int)(loopTo2); i <= loopTo3; i += 1)
+            for (int i = 0; i < packFile.Length; i++)
             {
                 if (packFile[i].IndexOf(' ') > 0)
                     packFile[i] = "\"" + packFile[i] + "\"";
@@ -142,8 +140,7 @@ namespace LHA32
                 string arc = args[3];
                 cl = default;
                 cl = new string[1];
-                var loopTo = (uint)(args.Length - 1);
-                for (int i = 4, loopTo1 = (int)(loopTo); i <= loopTo1; i += 1)
+                for (int i = 4; i < args.Length; i++)
                 {
                     Array.Resize<string>(ref cl, i - 4 + 1);
                     cl[i - 4] = args[i];
