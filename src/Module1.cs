@@ -19,7 +19,6 @@ namespace LHA32
         public static int LhaExtractArchive(string @switch, string archiveFile, string extractDir)
         {
             int LhaExtractArchive = default;
-            ushort V;
             if (!System.IO.File.Exists(archiveFile))
             {
                 LhaExtractArchive = 1;
@@ -30,9 +29,9 @@ namespace LHA32
             {
                 // The version value is unused; the call only proves the library can be loaded,
                 // since a missing DLL throws on first use and is reported as 2.
-                V = UnlhaGetVersion();
+                UnlhaGetVersion();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LhaExtractArchive = 2;
                 throw new ApplicationException(LhaExtractArchive.ToString());
@@ -71,7 +70,6 @@ namespace LHA32
         public static int LhaPackArchive(string @switch, string archiveFile, string[] packFile)
         {
             int LhaPackArchive = default;
-            ushort V;
             string cl;
 
             for (int i = 0; i < packFile.Length; i++)
@@ -86,9 +84,9 @@ namespace LHA32
 
             try
             {
-                V = UnlhaGetVersion();
+                UnlhaGetVersion();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 LhaPackArchive = 2;
                 throw new ApplicationException(LhaPackArchive.ToString());
@@ -173,7 +171,7 @@ namespace LHA32
                 // run that reaches here has succeeded.
                 Main = 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Every failure ends here as 5, so the distinct codes thrown in the helpers (1 to
                 // 4, a nonzero library result, and 99 for too few arguments) never reach the exit
